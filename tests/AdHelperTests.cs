@@ -14,10 +14,12 @@ namespace MIVEFEN.Tests
 		{
 			AdHelper.MediationSrc = AdHelper.MediationSource.heyzap;
 			AdHelper.AdContentFilteringVal = AdHelper.AdContentFiltering.MA;
+			AdHelper.AppVersionNoAds = new[] { 3, 5 };
 
 			Assert.Equal("heyzap", PlayerPrefs.GetString("mediationSource"));
 			Assert.Equal(AdHelper.MediationSource.heyzap, AdHelper.MediationSrc);
 			Assert.Equal(AdHelper.AdContentFiltering.MA, AdHelper.AdContentFilteringVal);
+			Assert.Equal(new[] { 3, 5 }, AdHelper.AppVersionNoAds);
 		}
 
 		[Fact]

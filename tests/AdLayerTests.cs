@@ -103,7 +103,7 @@ namespace MIVEFEN.Tests
 				game.ads.ShowInterstitial();
 				Game.Frame();
 				Assert.False(game.ads.IsInterstitialLoaded());
-				Assert.Equal(new[] { "InterstitialReceived", "RewardedVideoReceived", "InterstitialDismissed", "InterstitialReceived", "InterstitialDismissed" }, game.events);
+				Assert.Equal(new[] { "InterstitialReceived", "RewardedVideoReceived", "InterstitialShown", "InterstitialDismissed", "InterstitialReceived", "InterstitialShown", "InterstitialDismissed" }, game.events);
 			}
 		}
 
@@ -192,7 +192,25 @@ namespace MIVEFEN.Tests
 				GoogleMobileAds.Api.RewardedAd.viewerWatchesToEnd = true;
 				game.ads.ShowRewardedVideo();
 				Game.Frame();
-				Assert.Equal(new[] { "InterstitialReceived", "RewardedVideoReceived", "RewardedVideoDismissed", "RewardedVideoFailedReceiveReward", "RewardedVideoReceived", "RewardedVideoDismissed", "RewardedVideoReceivedReward" }, game.events);
+				Assert.Equal(new[] { "InterstitialReceived", "RewardedVideoReceived", "RewardedVideoShown", "RewardedVideoDismissed", "RewardedVideoFailedReceiveReward", "RewardedVideoReceived", "RewardedVideoShown", "RewardedVideoDismissed", "RewardedVideoReceivedReward" }, game.events);
+			}
+		}
+
+		[Fact]
+		public void ShowRewardedVideo_LeftEarlyAfterAWatchedOne_IsNotRewarded()
+		{
+			using (Game game = new Game()) {
+				game.ads.Init(AppId, "", "", Unit, "", "");
+				game.ads.StartDelayedRequests();
+				Engine.Run(3f);
+				game.ads.ShowRewardedVideo();
+				Engine.Run(2.1f);
+				GoogleMobileAds.Api.RewardedAd.viewerWatchesToEnd = false;
+				game.ads.ShowRewardedVideo();
+				Game.Frame();
+
+				Assert.Equal(1, game.Count("RewardedVideoReceivedReward"));
+				Assert.Equal("RewardedVideoFailedReceiveReward", game.events[game.events.Count - 1]);
 			}
 		}
 
@@ -213,7 +231,7 @@ namespace MIVEFEN.Tests
 		// again, so its whole course is one test.
 
 		[Fact]
-		public void Banner_FailsWhileTheAppIdIsWrong_ThenLoadsShowsAndHides()
+		public void Banner_FailsAndIsRequestedAgainUntilDestroyed_ThenLoadsShowsAndHides()
 		{
 			using (Game game = new Game()) {
 				game.ads.Init("bad", "", "", "", Unit, "");
@@ -221,19 +239,45 @@ namespace MIVEFEN.Tests
 				Game.Frame();
 				Assert.False(Game.Manager.IsBannerLoaded());
 				Assert.Equal(new[] { "BannerReceiveFailed" }, game.events);
+				Engine.Run(9.9f);
+				Assert.Single(game.events);
+				Engine.Run(0.2f);
+				Assert.Equal(new[] { "BannerReceiveFailed", "BannerReceiveFailed" }, game.events);
+
 				game.ads.DestroyBanner();
+				Engine.Run(10.1f);
+				Assert.Equal(2, game.events.Count);
 
 				game.ads.Init(AppId, "", "", "", Unit, "");
 				game.ads.LoadBanner();
 				Game.Frame();
 				Assert.True(Game.Manager.IsBannerLoaded());
 				Assert.True(Game.Manager.IsBannerVisible());
-				Assert.Equal(new[] { "BannerReceiveFailed", "BannerReceived" }, game.events);
+				Assert.Equal(new[] { "BannerReceiveFailed", "BannerReceiveFailed", "BannerReceived" }, game.events);
 
 				game.ads.HideBanner();
 				Assert.False(Game.Manager.IsBannerVisible());
 				Game.Manager.SetBannerVisibility(true);
 				Assert.True(Game.Manager.IsBannerVisible());
+			}
+		}
+
+		// 11. shown events
+
+		[Fact]
+		public void ShownEvents_FireOncePerOpenedAd()
+		{
+			using (Game game = new Game()) {
+				game.ads.Init(AppId, Unit, "", Unit, "", "");
+				game.ads.StartDelayedRequests();
+				Engine.Run(1f);
+				game.ads.ShowInterstitial();
+				game.ads.ShowRewardedVideo();
+				game.ads.ShowInterstitial();
+				Game.Frame();
+
+				Assert.Equal(1, game.Count("InterstitialShown"));
+				Assert.Equal(1, game.Count("RewardedVideoShown"));
 			}
 		}
 

@@ -121,9 +121,8 @@ namespace MIVEFEN.Ads
 			get 
 			{
 				if (PlayerPrefs.HasKey ("appVersionNoAds")) {
-					// Stored as "a,b," with a trailing comma, so Split yields an empty last item
-					// that stays 0 in the array.
-					string[] noadsversions = PlayerPrefs.GetString ("appVersionNoAds").Split (new char[] {','});
+					// Stored as "a,b," with a trailing comma; the empty last item is dropped.
+					string[] noadsversions = PlayerPrefs.GetString ("appVersionNoAds").Split (new char[] {','}, StringSplitOptions.RemoveEmptyEntries);
 					appVersionNoAds = new int[noadsversions.Length];
 					for (int i = 0; i < noadsversions.Length; i++) {
 						if (!String.IsNullOrEmpty (noadsversions [i])) {
@@ -139,7 +138,7 @@ namespace MIVEFEN.Ads
 				appVersionNoAds = value;
 				if (value != null) {
 					string values = string.Empty;
-					// Example: {3, 5} is saved as "3,5,", which reads back as {3, 5, 0}.
+					// Example: {3, 5} is saved as "3,5,".
 					foreach (var noadsversion in appVersionNoAds) {
 						values += noadsversion + ",";
 					}

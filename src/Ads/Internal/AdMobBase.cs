@@ -204,6 +204,7 @@ namespace MIVEFEN.Ads.Internal
 				banner.LoadSuccessEvent += BannerLoaded;
 				banner.ClosedEvent += BannerHide;
 				banner.LoadFailEvent += BannerLoadFailed;
+				banner.LoadFailEvent += BannerLoadFail;
 
 				RequestBanner ();
 			}
@@ -217,6 +218,7 @@ namespace MIVEFEN.Ads.Internal
 
 				placement.AdLoadSuccessEvent += InterstitialLoaded;
 				placement.AdLoadFailEvent += InterstitialLoadFail;
+				placement.AdShowSuccessEvent += InterstitialShown;
 				placement.AdClosedEvent += InterstitialClosed;
 			}
 		}
@@ -229,6 +231,7 @@ namespace MIVEFEN.Ads.Internal
 
 				placement.AdLoadSuccessEvent += RewardedVideoLoaded;
 				placement.AdLoadFailEvent += RewardedVideoLoadFail;
+				placement.AdShowSuccessEvent += RewardedVideoShown;
 				placement.AdClosedEvent += RewardedVideoClosed;
 			}
 		}
@@ -288,6 +291,11 @@ namespace MIVEFEN.Ads.Internal
 			TryLaunchAction(onInterstitialReceiveFailedEvent);
 		}
 
+		private void InterstitialShown (string id)
+		{
+			TryLaunchAction(onInterstitialShownEvent);
+		}
+
 		private void InterstitialClosed (string id)
 		{
 			// wasUsed is matched by ad unit id; if both placements share one id, only the in-game
@@ -333,6 +341,11 @@ namespace MIVEFEN.Ads.Internal
 			Invoke ("RequestRewardedVideo", secondsToRequestVideoAdOnFail);
 
 			TryLaunchAction(onRewardedVideoReceiveFailedEvent);
+		}
+
+		private void RewardedVideoShown(string id)
+		{
+			TryLaunchAction(onRewardedVideoShownEvent);
 		}
 
 		private void RewardedVideoClosed(string id, bool rewardEarned)
@@ -383,6 +396,7 @@ namespace MIVEFEN.Ads.Internal
 		public void DestroyBanner()
 		{
 			banner.LoadSuccessEvent -= BannerLoaded;
+			banner.LoadFailEvent -= BannerLoadFailed;
 			banner.LoadFailEvent -= BannerLoadFail;
 			banner.ClosedEvent -= BannerHide;
 		}
@@ -391,6 +405,7 @@ namespace MIVEFEN.Ads.Internal
 		{
 			placement.AdLoadSuccessEvent -= InterstitialLoaded;
 			placement.AdLoadFailEvent -= InterstitialLoadFail;
+			placement.AdShowSuccessEvent -= InterstitialShown;
 			placement.AdClosedEvent -= InterstitialClosed;
 
 			placement = null;
@@ -400,6 +415,7 @@ namespace MIVEFEN.Ads.Internal
 		{
 			placement.AdLoadSuccessEvent -= RewardedVideoLoaded;
 			placement.AdLoadFailEvent -= RewardedVideoLoadFail;
+			placement.AdShowSuccessEvent -= RewardedVideoShown;
 			placement.AdClosedEvent -= RewardedVideoClosed;
 
 			placement = null;

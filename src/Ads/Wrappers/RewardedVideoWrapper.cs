@@ -25,8 +25,7 @@ namespace MIVEFEN.Ads.Wrappers
 		private bool isLoading = false;
 		private bool isLoaded = false;
 		/// <summary>
-		/// Never reset on load or show, so after one earned reward every later close also reports
-		/// true.
+		/// Cleared when a show starts, so each close reports only its own video's reward.
 		/// </summary>
 		private bool rewardEarned = false;
 
@@ -84,6 +83,7 @@ namespace MIVEFEN.Ads.Wrappers
 			// before then.
 			if (initialized && isLoaded && isLoading == false)
 			{
+				rewardEarned = false;
 				placement.Show();
 
 				return true;
