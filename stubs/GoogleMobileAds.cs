@@ -112,9 +112,8 @@ namespace GoogleMobileAds.Api
 			foreach (KeyValuePair<string, string> extra in request.Extras) {
 				extras.Add(extra.Key + "=" + extra.Value);
 			}
-			Console.WriteLine("[ads] load " + adUnitId + ": " + request.TestDevices.Count + " test devices; extras: " + string.Join(", ", extras));
-
 			string error = MobileAds.CheckIds(adUnitId);
+			Console.WriteLine("[ads] load " + adUnitId + ": " + request.TestDevices.Count + " test devices; extras: " + ((extras.Count > 0) ? string.Join(", ", extras) : "none") + "; " + (error ?? "loaded"));
 			loaded = error == null;
 			if (loaded) {
 				OnAdLoaded?.Invoke(this, EventArgs.Empty);

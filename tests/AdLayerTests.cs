@@ -297,14 +297,14 @@ namespace MIVEFEN.Tests
 					Game.Manager.MarkLoaderFinished();
 
 					Assert.True(Game.Manager.IsTestMode());
-					Assert.EndsWith(": " + AdHelper.testDevices.Length + " test devices; extras: max_ad_content_rating=PG", output.ToString().Trim());
+					Assert.EndsWith(": " + AdHelper.testDevices.Length + " test devices; extras: max_ad_content_rating=PG; loaded", output.ToString().Trim());
 
 					Game.Frame();
 					Game.Manager.SetTestMode(false);
 					AdHelper.AdContentFilteringVal = AdHelper.AdContentFiltering.None;
 					game.ads.Init(AppId, "", Unit, "", "", "");
 					Game.Manager.MarkLoaderFinished();
-					Assert.EndsWith(": 0 test devices; extras:", output.ToString().Trim());
+					Assert.EndsWith(": 0 test devices; extras: none; loaded", output.ToString().Trim());
 				} finally {
 					Console.SetOut(console);
 				}
