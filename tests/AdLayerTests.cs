@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using GoogleMobileAds.Api;
 using MIVEFEN.Ads;
 using MIVEFEN.Ads.Internal;
 using UnityEngine;
@@ -180,7 +181,7 @@ namespace MIVEFEN.Tests
 				game.ads.Init(AppId, Unit, "", Unit, "", "");
 				game.ads.StartDelayedRequests();
 				Engine.Run(1f);
-				GoogleMobileAds.Api.RewardedAd.viewerWatchesToEnd = false;
+				RewardedAd.viewerWatchesToEnd = false;
 				game.ads.ShowRewardedVideo();
 				Game.Frame();
 
@@ -189,7 +190,7 @@ namespace MIVEFEN.Tests
 				Engine.Run(0.2f);
 				Assert.True(game.ads.IsRewardedVideoLoaded());
 
-				GoogleMobileAds.Api.RewardedAd.viewerWatchesToEnd = true;
+				RewardedAd.viewerWatchesToEnd = true;
 				game.ads.ShowRewardedVideo();
 				Game.Frame();
 				Assert.Equal(new[] { "InterstitialReceived", "RewardedVideoReceived", "RewardedVideoShown", "RewardedVideoDismissed", "RewardedVideoFailedReceiveReward", "RewardedVideoReceived", "RewardedVideoShown", "RewardedVideoDismissed", "RewardedVideoReceivedReward" }, game.events);
@@ -205,7 +206,7 @@ namespace MIVEFEN.Tests
 				Engine.Run(3f);
 				game.ads.ShowRewardedVideo();
 				Engine.Run(2.1f);
-				GoogleMobileAds.Api.RewardedAd.viewerWatchesToEnd = false;
+				RewardedAd.viewerWatchesToEnd = false;
 				game.ads.ShowRewardedVideo();
 				Game.Frame();
 
