@@ -1,6 +1,5 @@
 // Stand-in for the host's part, which Unity plays and no Unity API exposes: the frame loop that fires
 // Invokes, calls Update and resumes coroutines, in simulated time with no real sleeping.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,17 +17,13 @@ namespace UnityEngine
 			while (Time.time < end) {
 				Time.time += Time.deltaTime;
 				foreach (MonoBehaviour behaviour in Behaviours()) {
-					List<KeyValuePair<string, float>> due = behaviour.invokes.FindAll(i => i.Value <= Time.time);
-					behaviour.invokes.RemoveAll(i => i.Value <= Time.time);
-					due.ForEach(i => behaviour.SendMessage(i.Key));
+					TakeDue(behaviour.invokes).ForEach(i => behaviour.SendMessage(i.Key));
 				}
 				foreach (MonoBehaviour behaviour in Behaviours()) {
 					behaviour.SendMessage("Update");
 				}
 				foreach (MonoBehaviour behaviour in Behaviours()) {
-					List<KeyValuePair<IEnumerator, float>> due = behaviour.coroutines.FindAll(c => c.Value <= Time.time);
-					behaviour.coroutines.RemoveAll(c => c.Value <= Time.time);
-					due.ForEach(c => behaviour.Resume(c.Key));
+					TakeDue(behaviour.coroutines).ForEach(c => behaviour.Resume(c.Key));
 				}
 			}
 		}
@@ -47,6 +42,16 @@ namespace UnityEngine
 				go.components.ForEach(c => c.destroyed = true);
 			}
 			objects.Clear();
+		}
+
+		/// <summary>
+		/// Removes and returns the entries whose time has come.
+		/// </summary>
+		private static List<KeyValuePair<T, float>> TakeDue<T>(List<KeyValuePair<T, float>> scheduled)
+		{
+			List<KeyValuePair<T, float>> due = scheduled.FindAll(s => s.Value <= Time.time);
+			scheduled.RemoveAll(s => s.Value <= Time.time);
+			return due;
 		}
 
 		private static List<MonoBehaviour> Behaviours()
