@@ -55,6 +55,8 @@ namespace MIVEFEN.Example
 
 			ads.ShowInterstitial();
 			Engine.Run(3f);
+			// the in-game one, loaded after the entry one closed
+			ads.ShowInterstitial();
 			ads.ShowRewardedVideo();
 			Engine.Run(3f);
 			// this time the viewer leaves before the end

@@ -1,6 +1,7 @@
 // Stand-in for the Google Mobile Ads Unity API (the ad service), which can't be had on these machines:
 // only the members the ad layer calls. An ad loads when the app id and its ad unit id have AdMob's
-// form; callbacks are raised at once, inside the call, and each load and show writes a console line.
+// form; callbacks are raised at once, inside the call, and each load, show and destroy writes a
+// console line.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -100,6 +101,10 @@ namespace GoogleMobileAds.Api
 
 		protected readonly string adUnitId;
 		protected bool loaded;
+		/// <summary>
+		/// An ad object is single use: once it opened or was destroyed, it loads no more.
+		/// </summary>
+		private bool used;
 
 		protected AdBase(string adUnitId)
 		{
@@ -112,7 +117,7 @@ namespace GoogleMobileAds.Api
 			foreach (KeyValuePair<string, string> extra in request.Extras) {
 				extras.Add(extra.Key + "=" + extra.Value);
 			}
-			string error = MobileAds.CheckIds(adUnitId);
+			string error = used ? "ad object already used" : MobileAds.CheckIds(adUnitId);
 			Console.WriteLine("[ads] load " + adUnitId + ": " + request.TestDevices.Count + " test devices; extras: " + ((extras.Count > 0) ? string.Join(", ", extras) : "none") + "; " + (error ?? "loaded"));
 			loaded = error == null;
 			if (loaded) {
@@ -131,12 +136,20 @@ namespace GoogleMobileAds.Api
 		{
 			Console.WriteLine("[ads] show " + adUnitId);
 			loaded = false;
+			used = true;
 			OnAdOpening?.Invoke(this, EventArgs.Empty);
 		}
 
 		protected void Close()
 		{
 			OnAdClosed?.Invoke(this, EventArgs.Empty);
+		}
+
+		public virtual void Destroy()
+		{
+			Console.WriteLine("[ads] destroy " + adUnitId);
+			loaded = false;
+			used = true;
 		}
 	}
 
@@ -223,6 +236,12 @@ namespace GoogleMobileAds.Api
 		public void Hide()
 		{
 			IsShown = false;
+		}
+
+		public override void Destroy()
+		{
+			base.Destroy();
+			Hide();
 		}
 	}
 }

@@ -86,7 +86,7 @@ namespace MIVEFEN.Tests
 		// 3. show an interstitial
 
 		[Fact]
-		public void ShowInterstitial_ShowsEntryThenInGame_AndReloadsInGameTwoSecondsAfterClose()
+		public void ShowInterstitial_ShowsEntryThenInGame_AndReloadsInGameTwoSecondsAfterEachClose()
 		{
 			using (Game game = new Game()) {
 				game.ads.Init(AppId, Unit, Unit, Unit, "", "");
@@ -104,7 +104,9 @@ namespace MIVEFEN.Tests
 				game.ads.ShowInterstitial();
 				Game.Frame();
 				Assert.False(game.ads.IsInterstitialLoaded());
-				Assert.Equal(new[] { "InterstitialReceived", "RewardedVideoReceived", "InterstitialShown", "InterstitialDismissed", "InterstitialReceived", "InterstitialShown", "InterstitialDismissed" }, game.events);
+				Engine.Run(2.1f);
+				Assert.True(game.ads.IsInterstitialLoaded());
+				Assert.Equal(new[] { "InterstitialReceived", "RewardedVideoReceived", "InterstitialShown", "InterstitialDismissed", "InterstitialReceived", "InterstitialShown", "InterstitialDismissed", "InterstitialReceived" }, game.events);
 			}
 		}
 
@@ -228,11 +230,11 @@ namespace MIVEFEN.Tests
 			}
 		}
 
-		// 6. banner: the banner is created once for the process, and a loaded one never loads
-		// again, so its whole course is one test.
+		// 6. banner: the banner is kept for the process until DestroyBanner, and a loaded one never
+		// loads again, so its whole course is one test.
 
 		[Fact]
-		public void Banner_FailsAndIsRequestedAgainUntilDestroyed_ThenLoadsShowsAndHides()
+		public void Banner_FailsAndIsRequestedAgainUntilDestroyed_ThenLoadsShowsHidesAndGoesWithDestroy()
 		{
 			using (Game game = new Game()) {
 				game.ads.Init("bad", "", "", "", Unit, "");
@@ -260,6 +262,14 @@ namespace MIVEFEN.Tests
 				Assert.False(Game.Manager.IsBannerVisible());
 				Game.Manager.SetBannerVisibility(true);
 				Assert.True(Game.Manager.IsBannerVisible());
+
+				game.ads.DestroyBanner();
+				Assert.False(Game.Manager.IsBannerLoaded());
+				Assert.False(Game.Manager.IsBannerVisible());
+				game.ads.LoadBanner();
+				Game.Frame();
+				Assert.True(Game.Manager.IsBannerVisible());
+				Assert.Equal(2, game.Count("BannerReceived"));
 			}
 		}
 

@@ -399,6 +399,12 @@ namespace MIVEFEN.Ads.Internal
 			banner.LoadFailEvent -= BannerLoadFailed;
 			banner.LoadFailEvent -= BannerLoadFail;
 			banner.ClosedEvent -= BannerHide;
+
+			// The banner view goes too; a later LoadBanner creates a new one.
+			if (banner.placement != null) {
+				banner.placement.Destroy ();
+			}
+			banner = new MIVEFEN.Ads.Wrappers.BannerAdWrapper();
 		}
 
 		private void ClearInterstitial(MIVEFEN.Ads.Wrappers.InterstitialAdWrapper placement)

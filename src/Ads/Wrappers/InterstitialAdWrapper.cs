@@ -150,9 +150,12 @@ namespace MIVEFEN.Ads.Wrappers
 
 		private void OnAdClosed(object sender, EventArgs e)
 		{
-			// The SDK InterstitialAd is single use; once isLoaded is false, Load requests a new ad
-			// on the same object.
+			// The SDK InterstitialAd is single use, so it is destroyed and a new one is created for
+			// the next Load.
 			isLoaded = false;
+			placement.Destroy ();
+			initialized = false;
+			Create (id, pendingActionQueue);
 
 			if (AdClosedEvent != null)
 			{

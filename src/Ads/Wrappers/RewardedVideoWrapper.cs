@@ -148,7 +148,10 @@ namespace MIVEFEN.Ads.Wrappers
 
 		private void OnAdClosed(object sender, EventArgs e)
 		{
+			// The SDK RewardedAd is single use, so a new one is created for the next Load.
 			isLoaded = false;
+			initialized = false;
+			Create (id, pendingActionQueue);
 
 			if (AdClosedEvent != null)
 			{
