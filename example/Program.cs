@@ -26,12 +26,12 @@ namespace MIVEFEN.Example
 
 			for (int i = 6; i < args.Length; i++) {
 				if (args[i] == "test") {
-					AdMobBase<AdMobManager>.Instance.SetTestMode(true);
+					AdMobManager.Instance.SetTestMode(true);
 				} else {
 					AdHelper.AdContentFilteringVal = (AdHelper.AdContentFiltering)Enum.Parse(typeof(AdHelper.AdContentFiltering), args[i], true);
 				}
 			}
-			Console.WriteLine("content rating: " + AdHelper.AdContentFilteringVal + ", test mode: " + AdMobBase<AdMobManager>.Instance.IsTestMode());
+			Console.WriteLine("content rating: " + AdHelper.AdContentFilteringVal + ", test mode: " + AdMobManager.Instance.IsTestMode());
 
 			AdMobManager.onInterstitialReceivedEvent += () => Log("interstitial received");
 			AdMobManager.onInterstitialReceiveFailedEvent += () => Log("interstitial failed to load");

@@ -19,10 +19,10 @@ namespace MIVEFEN.Tests
 		public void Init_StartsTheAdServiceOnOneManager_AndEmptyIdsLeavePlacementsOff()
 		{
 			using (Game game = new Game()) {
-				AdMobManager manager = AdMobBase<AdMobManager>.Instance;
+				AdMobManager manager = AdMobManager.Instance;
 				IAdSetter ads = game.ads;
 				new AdMobWrapper();
-				Assert.Same(manager, AdMobBase<AdMobManager>.Instance);
+				Assert.Same(manager, AdMobManager.Instance);
 				Assert.True(manager);
 
 				ads.Init(AppId, "", "", Unit, "", "");

@@ -27,7 +27,7 @@ namespace MIVEFEN.Tests
 
 		public static AdMobManager Manager
 		{
-			get { return AdMobBase<AdMobManager>.Instance; }
+			get { return AdMobManager.Instance; }
 		}
 
 		public Game(bool suppressEntry = false, bool suppressEarlyIngame = false)
@@ -37,7 +37,7 @@ namespace MIVEFEN.Tests
 			Frame();
 			Manager.Init(AppId, Unit, Unit, Unit, Unit, Unit);
 			Engine.Run(11f);
-			AdMobBase<AdMobManager>.Create();
+			AdMobManager.Create();
 
 			ads = new AdMobWrapper { suppressEntry = suppressEntry, suppressEarlyIngame = suppressEarlyIngame };
 			foreach (EventInfo e in typeof(AdMobBase<AdMobManager>).GetEvents(BindingFlags.Public | BindingFlags.Static)) {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using GoogleMobileAds.Api;
 using System.Collections;
+using MIVEFEN.Ads.Wrappers;
 using MIVEFEN.Networking;
 
 namespace MIVEFEN.Ads.Internal
@@ -43,10 +44,10 @@ namespace MIVEFEN.Ads.Internal
 
 		public event System.Action 	onNativeAdLoadedEvent; 
 
-		private static MIVEFEN.Ads.Wrappers.InterstitialAdWrapper entryInterstitial = new MIVEFEN.Ads.Wrappers.InterstitialAdWrapper();
-		private static MIVEFEN.Ads.Wrappers.InterstitialAdWrapper ingameInterstitial = new MIVEFEN.Ads.Wrappers.InterstitialAdWrapper();
-		private static MIVEFEN.Ads.Wrappers.RewardedVideoWrapper rewardedVideo = new MIVEFEN.Ads.Wrappers.RewardedVideoWrapper();
-		private static MIVEFEN.Ads.Wrappers.BannerAdWrapper banner = new MIVEFEN.Ads.Wrappers.BannerAdWrapper();
+		private static InterstitialAdWrapper entryInterstitial = new InterstitialAdWrapper();
+		private static InterstitialAdWrapper ingameInterstitial = new InterstitialAdWrapper();
+		private static RewardedVideoWrapper rewardedVideo = new RewardedVideoWrapper();
+		private static BannerAdWrapper banner = new BannerAdWrapper();
 
 		private float secondsToRequestInterstitialOnSuccess	= 2f;
 		private float secondsToRequestInterstitialOnFail 	= 10f;
@@ -62,7 +63,7 @@ namespace MIVEFEN.Ads.Internal
 		/// SDK callbacks are pushed here by the placement wrappers and run in Update, so every
 		/// public event below fires on the main thread.
 		/// </summary>
-		private MIVEFEN.Networking.IBlockingQueue<System.Action> pendingActionQueue = new BlockingQueue<System.Action> ();
+		private IBlockingQueue<System.Action> pendingActionQueue = new BlockingQueue<System.Action> ();
 
 		public static T Instance
 		{
@@ -99,9 +100,9 @@ namespace MIVEFEN.Ads.Internal
 			ClearInterstitial(ingameInterstitial);
 			ClearRewardedVideo(rewardedVideo);
 
-			entryInterstitial 		= new MIVEFEN.Ads.Wrappers.InterstitialAdWrapper();
-			ingameInterstitial 		= new MIVEFEN.Ads.Wrappers.InterstitialAdWrapper();
-			rewardedVideo 			= new MIVEFEN.Ads.Wrappers.RewardedVideoWrapper();
+			entryInterstitial 		= new InterstitialAdWrapper();
+			ingameInterstitial 		= new InterstitialAdWrapper();
+			rewardedVideo 			= new RewardedVideoWrapper();
 
 			// An empty or null id leaves that placement uninitialized, so its Load and TryShow
 			// become no-ops rather than errors.
@@ -210,7 +211,7 @@ namespace MIVEFEN.Ads.Internal
 			}
 		}
 
-		private void CreateInterstitialPlacement (MIVEFEN.Ads.Wrappers.InterstitialAdWrapper placement, string id)
+		private void CreateInterstitialPlacement (InterstitialAdWrapper placement, string id)
 		{
 			if (!string.IsNullOrEmpty(id))
 			{
@@ -223,7 +224,7 @@ namespace MIVEFEN.Ads.Internal
 			}
 		}
 
-		private void CreateRewardedPlacement (MIVEFEN.Ads.Wrappers.RewardedVideoWrapper placement, string id)
+		private void CreateRewardedPlacement (RewardedVideoWrapper placement, string id)
 		{
 			if (!string.IsNullOrEmpty(id))
 			{
@@ -236,7 +237,7 @@ namespace MIVEFEN.Ads.Internal
 			}
 		}
 
-		private void CreateBannerPlacement (MIVEFEN.Ads.Wrappers.BannerAdWrapper placement, string id, Vector2 size, BannerPosition pos)
+		private void CreateBannerPlacement (BannerAdWrapper placement, string id, Vector2 size, BannerPosition pos)
 		{
 			if (!string.IsNullOrEmpty(id))
 			{
@@ -404,10 +405,10 @@ namespace MIVEFEN.Ads.Internal
 			if (banner.placement != null) {
 				banner.placement.Destroy ();
 			}
-			banner = new MIVEFEN.Ads.Wrappers.BannerAdWrapper();
+			banner = new BannerAdWrapper();
 		}
 
-		private void ClearInterstitial(MIVEFEN.Ads.Wrappers.InterstitialAdWrapper placement)
+		private void ClearInterstitial(InterstitialAdWrapper placement)
 		{
 			placement.AdLoadSuccessEvent -= InterstitialLoaded;
 			placement.AdLoadFailEvent -= InterstitialLoadFail;
@@ -417,7 +418,7 @@ namespace MIVEFEN.Ads.Internal
 			placement = null;
 		}
 
-		private void ClearRewardedVideo(MIVEFEN.Ads.Wrappers.RewardedVideoWrapper placement)
+		private void ClearRewardedVideo(RewardedVideoWrapper placement)
 		{
 			placement.AdLoadSuccessEvent -= RewardedVideoLoaded;
 			placement.AdLoadFailEvent -= RewardedVideoLoadFail;

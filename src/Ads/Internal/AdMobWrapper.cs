@@ -12,7 +12,7 @@ namespace MIVEFEN.Ads.Internal
 		/// Touching Instance here creates the manager GameObject as soon as this wrapper is
 		/// constructed.
 		/// </summary>
-		private AdMobManager adMobManager = AdMobBase<AdMobManager>.Instance;
+		private AdMobManager adMobManager = AdMobManager.Instance;
 		private string TAG = "[AdMobWrapper] ";
 
 	    public bool IsRewardedVideoLoaded()
