@@ -177,17 +177,12 @@ namespace MIVEFEN.Ads
 			}
 			// Diagonal in inches; example: 1080x1920 at 420 dpi gives sqrt(4.57² + 2.57²) ≈ 5.2,
 			// not a tablet.
-			float tabletSize = Mathf.Sqrt (Mathf.Pow (Screen.height / dpi, 2) + Mathf.Pow (Screen.width / dpi, 2));
-			return tabletSize;
+			return Mathf.Sqrt (Mathf.Pow (Screen.height / dpi, 2) + Mathf.Pow (Screen.width / dpi, 2));
 		}
 
 		private static bool CanFitTabletBanner()
 		{
-			bool canFitBanner = false;
-			if (Screen.width > 728) {
-				canFitBanner = true;
-			}
-			return canFitBanner;
+			return Screen.width > 728;
 		}
 	}
 

@@ -101,7 +101,7 @@ namespace MIVEFEN.Ads.Wrappers
 
 			if (AdLoadSuccessEvent != null)
 			{
-				pendingActionQueue.Enqueue(() => { AdLoadSuccessEvent(id); });;
+				pendingActionQueue.Enqueue(() => { AdLoadSuccessEvent(id); });
 			}
 		}
 
